@@ -1,0 +1,8 @@
+namespace GovernMetadata.Model.Resources
+{
+    public interface IResource
+    {
+        string Name { get; }
+        object Data { get; }
+    }
+}

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using GovernMetadata.Model.Exceptions;
 using System;
-using Wizdom365.BLL.Objects;
+using Meldevia365.BLL.Objects;
 using System.Linq;
 using GovernMetadata.Model.Model;
 

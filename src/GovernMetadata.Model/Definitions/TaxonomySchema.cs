@@ -7,7 +7,7 @@ using GovernMetadata.Model.Exceptions;
 
 namespace GovernMetadata.Model.Definitions
 {
-    public class TaxonomySchema : SchemaBase
+    public class TaxonomySchema : SchemaBase, ISchema
     {
         [JsonIgnore]
         private string _dynamicDatabaseColumnName { get; set; } = "ValueText";

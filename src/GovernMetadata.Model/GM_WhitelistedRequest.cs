@@ -16,7 +16,7 @@ namespace GovernMetadata.Model
 
             string urlRegexPattern = $@"{{\w+}}";
 
-            string urlRegexSub = new Regex(urlRegexPattern).Replace(url, urlRegexPattern);
+            string urlRegexSub = new Regex(urlRegexPattern).Replace(Url, urlRegexPattern);
 
             return Regex.IsMatch(url, urlRegexSub, RegexOptions.IgnoreCase);
         }

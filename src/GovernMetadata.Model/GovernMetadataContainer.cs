@@ -11,6 +11,8 @@ namespace GovernMetadata.Model
 {
     public class GovernMetadataContainer : GovernMetadataModelContainer
     {
+        public GovernMetadataContainer() : base() { }
+
         public GovernMetadataContainer(string connectionString) : base(connectionString) { }
 
         public GovernMetadataContainer(DbConnection connection) : base(connection) { }

@@ -111,18 +111,16 @@ namespace SqlServerStandIn
         SqliteCommand ToSqlite()
         {
             var command = ((StandInConnection)DbConnection).Inner.CreateCommand();
-            command.CommandText = ToSqlite(CommandText);
+            command.CommandText = Rewrite(CommandText);
             command.Transaction = (DbTransaction as StandInTransaction)?.Inner;
             foreach (DbParameter parameter in _sqlServer.Parameters)
                 command.Parameters.AddWithValue(parameter.ParameterName, parameter.Value ?? DBNull.Value);
             return command;
         }
 
-        internal static string ToSqlite(string sql)
+        static string Rewrite(string sql)
         {
             sql = sql.Replace("[dbo].", "");
-            sql = Regex.Replace(sql, @"(?<![\w'])N'", "'");
-            sql = Regex.Replace(sql, @"^DELETE \[", "DELETE FROM [");
             if (sql.StartsWith("INSERT ["))
                 sql = "INSERT INTO" + sql.Substring(6).Replace("\nSELECT", ";\nSELECT")
                     .Replace("@@ROWCOUNT", "changes()").Replace("scope_identity()", "last_insert_rowid()");

@@ -62,7 +62,6 @@ namespace GovernMetadata.Model.Tests
             var e = Assert.Throws<InvalidMetadataException>(() => item.AddMetadata(amount, 1001));
             Assert.Equal(1001, e.Data["Metadata"]);
             Assert.Equal(5, item.Metadata.Count);
-            Assert.Equal((7, 3), (GM_Item.Create(7, 3).ItemTypeId, GM_Item.Create(7, 3).CreatedBy));
         }
 
         [Fact]

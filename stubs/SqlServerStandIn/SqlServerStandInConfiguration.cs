@@ -51,7 +51,7 @@ namespace SqlServerStandIn
         protected override bool DbDatabaseExists(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection) =>
             Convert.ToInt64(Execute(connection, "SELECT count(*) FROM sqlite_master WHERE type = 'table'")) > 0;
 
-        // One table per SSDL entity set, with a foreign key per referential constraint.
+        // One table per SSDL entity set, named as the set, with a foreign key per referential constraint.
         protected override void DbCreateDatabase(DbConnection connection, int? commandTimeout, StoreItemCollection storeItemCollection)
         {
             var container = storeItemCollection.GetItems<EntityContainer>().Single();
@@ -65,8 +65,8 @@ namespace SqlServerStandIn
                 var foreignKeys = associations.SelectMany(a => a.ElementType.ReferentialConstraints
                     .Where(c => a.AssociationSetEnds[c.ToRole.Name].EntitySet == set)
                     .Select(c => $"FOREIGN KEY ([{c.ToProperties.Single().Name}]) REFERENCES " +
-                        $"[{a.AssociationSetEnds[c.FromRole.Name].EntitySet.Table ?? a.AssociationSetEnds[c.FromRole.Name].EntitySet.Name}] ([{c.FromProperties.Single().Name}])"));
-                return $"CREATE TABLE [{set.Table ?? set.Name}] ({string.Join(", ", columns.Concat(foreignKeys))});";
+                        $"[{a.AssociationSetEnds[c.FromRole.Name].EntitySet.Name}] ([{c.FromProperties.Single().Name}])"));
+                return $"CREATE TABLE [{set.Name}] ({string.Join(", ", columns.Concat(foreignKeys))});";
             });
             Execute(connection, string.Join("\n", tables));
         }

@@ -118,6 +118,8 @@ namespace SqlServerStandIn
             return command;
         }
 
+        static readonly Regex Top = new Regex(@"SELECT TOP \(([^)]+)\)");
+
         static string Rewrite(string sql)
         {
             sql = sql.Replace("[dbo].", "");
@@ -126,7 +128,7 @@ namespace SqlServerStandIn
                     .Replace("@@ROWCOUNT", "changes()").Replace("scope_identity()", "last_insert_rowid()");
 
             // SELECT TOP (n) becomes LIMIT n at the end of that same (sub)query.
-            for (var top = Regex.Match(sql, @"SELECT TOP \(([^)]+)\)"); top.Success; top = Regex.Match(sql, @"SELECT TOP \(([^)]+)\)"))
+            for (var top = Top.Match(sql); top.Success; top = Top.Match(sql))
             {
                 int end = top.Index + top.Length, depth = 0;
                 for (; end < sql.Length && (sql[end] != ')' || depth-- > 0); end++)
@@ -155,8 +157,9 @@ namespace SqlServerStandIn
         // SQL Server type, says what the caller expects.
         public override object GetValue(int ordinal)
         {
-            StoreTypes.TryGetValue(_reader.GetDataTypeName(ordinal), out var declared);
-            return ToType(_reader.GetValue(ordinal), _columnTypes?[ordinal] ?? declared);
+            var type = _columnTypes?[ordinal];
+            if (type == null) StoreTypes.TryGetValue(_reader.GetDataTypeName(ordinal), out type);
+            return ToType(_reader.GetValue(ordinal), type);
         }
 
         public override T GetFieldValue<T>(int ordinal) => (T)ToType(GetValue(ordinal), typeof(T));

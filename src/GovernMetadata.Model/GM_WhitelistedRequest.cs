@@ -16,9 +16,9 @@ namespace GovernMetadata.Model
 
             string urlRegexPattern = $@"{{\w+}}";
 
-            string urlRegexSub = new Regex(urlRegexPattern).Replace(Url, urlRegexPattern);
+            string urlRegexSub = new Regex(urlRegexPattern).Replace(Regex.Escape(Url), urlRegexPattern);
 
-            return Regex.IsMatch(url, urlRegexSub, RegexOptions.IgnoreCase);
+            return Regex.IsMatch(url, $"^{urlRegexSub}$", RegexOptions.IgnoreCase);
         }
     }
 }

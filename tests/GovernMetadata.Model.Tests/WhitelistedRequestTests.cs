@@ -12,6 +12,8 @@ namespace GovernMetadata.Model.Tests
             Assert.True(request.IsMatch("GET", "/api/items/{itemId}"));
             Assert.False(request.IsMatch("GET", "/api/admin/secret"));
             Assert.False(request.IsMatch("POST", "/api/items/{id}"));
+            Assert.False(request.IsMatch("GET", "/api/items/{id}/delete"));
+            Assert.False(new GM_WhitelistedRequest { Method = "GET", Url = "/api/file.json" }.IsMatch("GET", "/api/fileXjson"));
         }
     }
 }

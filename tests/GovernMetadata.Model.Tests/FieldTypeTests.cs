@@ -104,6 +104,8 @@ namespace GovernMetadata.Model.Tests
             Assert.Throws<InvalidMetadataException>(() => new TextSchema().IsValidMetadata(new string('x', 513)));
             Assert.True(new TextSchema { Regex = "[0-9]+" }.IsValidMetadata("123"));
             Assert.False(new TextSchema { Regex = "[0-9]+" }.IsValidMetadata("12a"));
+            Assert.True(new TextSchema { Regex = "[0-9]+" }.IsValidMetadata(null));
+            Assert.False(new TextSchema { Regex = "[0-9]+", Required = true }.IsValidMetadata(""));
             Assert.True(new EmailSchema().IsValidMetadata("a.b@c.dk"));
             Assert.False(new EmailSchema().IsValidMetadata("a.b@c"));
             Assert.False(new ImageSchema().IsValidMetadata("ftp://x/y.png"));
@@ -111,6 +113,7 @@ namespace GovernMetadata.Model.Tests
             Assert.False(new NumberSchema().IsValidMetadata("1.5"));
             Assert.False(new NumberSchema { Required = true }.IsValidMetadata(" "));
             Assert.False(new DecimalSchema { MaxValue = 2m }.IsValidMetadata(2.5m));
+            Assert.False(new DecimalSchema().IsValidMetadata("two"));
             Assert.False(new CheckboxSchema { Required = true }.IsValidMetadata(null));
             Assert.False(new DateTimeSchema { Required = true }.IsValidMetadata(null));
             Assert.True(new SelectSchema { Options = { "Red" } }.IsValidMetadata("red"));
@@ -118,6 +121,7 @@ namespace GovernMetadata.Model.Tests
             Assert.False(new RadioSchema { Options = { "Red" } }.IsValidMetadata("blue"));
             Assert.True(new TaxonomySchema().IsValidMetadata(new[] { new TaxonomySchema.Term { Id = "1", Label = "One" } }));
             Assert.False(new TaxonomySchema().IsValidMetadata("not json"));
+            Assert.False(new TaxonomySchema { Required = true }.IsValidMetadata(null));
         }
 
         [Fact]

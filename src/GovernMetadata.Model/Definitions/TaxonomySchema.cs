@@ -40,7 +40,7 @@ namespace GovernMetadata.Model.Definitions
         {
             if (o == null)
             {
-                return true;
+                return !Required;
             }
 
             string serializedTerms = o is string ? o.ToString() : JsonConvert.SerializeObject(o);

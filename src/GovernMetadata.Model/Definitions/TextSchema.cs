@@ -73,7 +73,7 @@ namespace GovernMetadata.Model.Definitions
                 }
             }
 
-            if (!string.IsNullOrWhiteSpace(Regex))
+            if (!string.IsNullOrWhiteSpace(Regex) && (Required || value.Length > 0))
             {
                 Regex regex = new Regex(Regex);
                 return regex.IsMatch(value) && regex.Match(value).Length == value.Length;

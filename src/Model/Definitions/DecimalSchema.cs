@@ -65,7 +65,7 @@ namespace GovernMetadata.Model.Definitions
 
             var couldParse = decimal.TryParse(input, out decimal d);
 
-            return !couldParse || (MinValue <= d && MaxValue >= d);
+            return couldParse && MinValue <= d && MaxValue >= d;
         }
 
         public System.Collections.Generic.IEnumerable<MetadataValue> ToMetadataValues(object o)

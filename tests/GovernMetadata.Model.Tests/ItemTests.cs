@@ -83,6 +83,11 @@ namespace GovernMetadata.Model.Tests
             Assert.True(custom.IsValid());
             var fromObject = Assert.IsType<CustomResource>(ResourceData.GetResourceData("Site", new { Title = "Intranet" }));
             Assert.Equal("Intranet", fromObject["Title"].ToString());
+
+            var named = ResourceData.GetResourceData("Site", new { name = "Intranet", url = "https://intranet" });
+            Assert.Equal(("Intranet", "https://intranet"), (named.Name, named.Url));
+            var stored = item.AddResource("Site", new CustomResource { Name = "Intranet" });
+            Assert.Equal("Intranet", ResourceData.GetResourceData("Site", stored.Data).Name);
         }
     }
 }

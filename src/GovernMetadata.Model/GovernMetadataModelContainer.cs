@@ -16,14 +16,14 @@ namespace GovernMetadata.Model
             var config = Ioc.Resolve<IAppSettingsManager>();
 
 
-            var whizCodeConnString = config.GetConnectionString(databaseIdentifier) ?? config.GetConnectionString("MeldeviaContainer");
+            var connectionString = config.GetConnectionString(databaseIdentifier) ?? config.GetConnectionString("MeldeviaContainer");
 
-            if (!whizCodeConnString.Contains("metadata="))
+            if (!connectionString.Contains("metadata="))
             {
-                whizCodeConnString = $"metadata=res://*/Dal.EF.MeldeviaModel.csdl|res://*/Dal.EF.MeldeviaModel.ssdl|res://*/Dal.EF.MeldeviaModel.msl;provider=System.Data.SqlClient;provider connection string='{whizCodeConnString}'";
+                connectionString = $"metadata=res://*/Dal.EF.MeldeviaModel.csdl|res://*/Dal.EF.MeldeviaModel.ssdl|res://*/Dal.EF.MeldeviaModel.msl;provider=System.Data.SqlClient;provider connection string='{connectionString}'";
             }
 
-            return whizCodeConnString.Replace("&quot;", "\"").Replace("DAL.MeldeviaModel", "GovernMetadataModel").Replace("Dal.EF.MeldeviaModel", "GovernMetadataModel");
+            return connectionString.Replace("&quot;", "\"").Replace("DAL.MeldeviaModel", "GovernMetadataModel").Replace("Dal.EF.MeldeviaModel", "GovernMetadataModel");
         }
         public GovernMetadataModelContainer()
             : this(GetContainer())

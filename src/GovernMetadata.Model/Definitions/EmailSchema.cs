@@ -23,7 +23,7 @@ namespace GovernMetadata.Model.Definitions
 
         public object GetValueObject(string input)
         {
-            return input as string;
+            return input;
         }
 
         public object GetDefaultValue()

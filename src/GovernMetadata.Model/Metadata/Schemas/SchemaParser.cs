@@ -32,7 +32,7 @@ namespace GovernMetadata.Model.Metadata.Schemas
                         .Where(x => x.GetInterface("ISchema") != null)
                         .Select(x => new SchemaObject()
                         {
-                            Name = (Activator.CreateInstance(x) as GovernMetadata.Model.Definitions.ISchema).Type,
+                            Name = (Activator.CreateInstance(x) as ISchema).Type,
                             SchemaType = x
                         })
                         .ToList();
